@@ -1,0 +1,35 @@
+using IWshRuntimeLibrary;
+using System.Windows.Forms;
+
+namespace TalveTixDLL
+{
+    public class InstallProgram : InstallDataFolder
+    {
+        private string nomeArq;
+
+        public InstallProgram(string nomeArq, bool sobreescreve = true, bool confirma = true, bool renAntesDesc = false) : base(nomeArq, true, confirma: confirma, renomeiaAntesDesc: renAntesDesc)
+        {
+            this.nomeArq = nomeArq;
+        }
+
+        public override bool Instalar()
+        {
+            if (base.Instalar())
+            {
+                return CriarOuAtualizarAtalho(dirPrincipal + @"\" + nomeArq + @"\" + nomeArq + ".exe");
+            }
+            else
+                return false;
+        }
+
+        public override bool InstalarEmPastaDestino(string pastaDestino)
+        {
+            if (base.InstalarEmPastaDestino(pastaDestino))
+            {
+                return CriarOuAtualizarAtalho(pastaDestino + @"\" + nomeArq + ".exe");
+            }
+            else
+                return false;
+        }
+    }
+}

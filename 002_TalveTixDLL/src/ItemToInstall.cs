@@ -1,0 +1,26 @@
+using System.IO.Compression;
+using System.Windows.Forms;
+using System.Resources;
+using IWshRuntimeLibrary;
+using System.Net.NetworkInformation;
+
+namespace TalveTixDLL
+{
+    /// <summary>
+    /// Member order fixes the underlying integer values, so inserting or reordering members changes
+    /// any stored or compared numbers.
+    /// </summary>
+    public enum ItemToInstall
+    {
+        TalveTix,
+        TorriNor2025,
+        TorriNor2026,
+        TsConnect,
+        TeklaConnect,
+        TorriNorScript,
+        Reports,
+        Scripts,
+        Samples,
+        Profiles,
+    }
+}
