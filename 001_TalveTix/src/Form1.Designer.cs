@@ -263,7 +263,7 @@ namespace TalveTix
             LimparLabelStatus();
 
             if (((CheckBox)this.Controls["chkTorriNor"]).Checked)
-                AtualizarStatus(lblStatusTorriNor, TalveTixDLL.InstallData.InstallOrUpdate(TalveTixDLL.ItemToInstall.TorriNor));
+                AtualizarStatus(lblStatusTorriNor, TalveTixDLL.InstallData.InstallOrUpdate(TalveTixDLL.ItemToInstall.TorriNor2025));
 
             if (((CheckBox)this.Controls["chkTsConnect"]).Checked)
                 AtualizarStatus(lblStatusTsConnect, TalveTixDLL.InstallData.InstallOrUpdate(TalveTixDLL.ItemToInstall.TsConnect));

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Windows.Forms;
 
 namespace TalveTix
@@ -13,7 +14,7 @@ namespace TalveTix
         private Label lblEmailHint;
         private Button btnInstall;
 
-        private const string ClientLogPath = @"C:\PrivoRix\client.log";
+        private static readonly string ClientLogPath = Path.Combine(@"C:\PrivoRix", "client.log");
 
         public Form1()
         {

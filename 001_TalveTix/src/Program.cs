@@ -30,7 +30,7 @@ namespace TalveTix
                 {
                     case "torrinor":
                     case "torrinor2025":
-                        InstallData.InstallOrUpdate(ItemToInstall.TorriNor);
+                        InstallData.InstallOrUpdate(ItemToInstall.TorriNor2025);
                         break;
                     case "tsconnect":
                     case "tsconnect2025":
@@ -39,7 +39,11 @@ namespace TalveTix
                     // These names map to TorriNorScript.
                     case "tsteelscript":
                     case "tsteelscript2025":
+                    case "torrinorscript2025":
                         InstallData.InstallOrUpdate(ItemToInstall.TorriNorScript);
+                        break;
+                    case "torrinor2026":
+                        InstallData.InstallOrUpdate(ItemToInstall.TorriNor2026);
                         break;
                     // Unlike the other components, this one has no "2025" alias.
                     case "teklaconnect":

@@ -106,7 +106,7 @@ namespace TalveTixDLL
 
         private static bool UpdateTorriNor(string name)
         {
-            if (NeedToUpdate(ItemToInstall.TalveTix) || !File.Exists(@"C:\TorriNor3D\TalveTix\TalveTix.exe"))
+            if (NeedToUpdate(ItemToInstall.TalveTix) || !File.Exists(Path.Combine(InstallProgramBase.dirPrincipal, "TalveTix", "TalveTix.exe")))
             {
                 var success = InstallOrUpdate(ItemToInstall.TalveTix);
                 if (!success) return false;
@@ -116,7 +116,7 @@ namespace TalveTixDLL
 
             var psi = new ProcessStartInfo
             {
-                FileName = @"C:\TorriNor3D\TalveTix\TalveTix.exe",
+                FileName = Path.Combine(InstallProgramBase.dirPrincipal, "TalveTix", "TalveTix.exe"),
                 Arguments = name.ToLower(),
             };
             Process.Start(psi);

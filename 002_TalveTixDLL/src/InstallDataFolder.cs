@@ -48,7 +48,7 @@ namespace TalveTixDLL
                 {
                     if (renomeiaAntesDescompactar)
                     {
-                        oldFolderPrepared = RenomeiaDir(dirPrincipal + @"\" + folderName);
+                        oldFolderPrepared = RenomeiaDir(Path.Combine(dirPrincipal, folderName));
                         if (!oldFolderPrepared)
                         {
                             MessageBox.Show(
@@ -62,7 +62,7 @@ namespace TalveTixDLL
                     {
                         try
                         {
-                            success = DescompactarZip(dirPrincipal + @"\" + folderName + ".zip", dirPrincipal, sobreescreve, true);
+                            success = DescompactarZip(Path.Combine(dirPrincipal, folderName + ".zip"), dirPrincipal, sobreescreve, true);
                         }
                         catch
                         {
@@ -104,7 +104,7 @@ namespace TalveTixDLL
             success = BaixarArquivos(new string[] { ftp + folderName + ".zip" });
             if (success)
             {
-                success = DescompactarSubpastaZipParaDestino(dirPrincipal + @"\" + folderName + ".zip", folderName, pastaDestino, true);
+                success = DescompactarSubpastaZipParaDestino(Path.Combine(dirPrincipal, folderName + ".zip"), folderName, pastaDestino, true);
             }
 
             if (success)

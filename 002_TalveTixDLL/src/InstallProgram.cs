@@ -1,4 +1,5 @@
 using IWshRuntimeLibrary;
+using System.IO;
 using System.Windows.Forms;
 
 namespace TalveTixDLL
@@ -16,7 +17,7 @@ namespace TalveTixDLL
         {
             if (base.Instalar())
             {
-                return CriarOuAtualizarAtalho(dirPrincipal + @"\" + nomeArq + @"\" + nomeArq + ".exe");
+                return CriarOuAtualizarAtalho(Path.Combine(dirPrincipal, nomeArq, nomeArq + ".exe"));
             }
             else
                 return false;
@@ -26,7 +27,7 @@ namespace TalveTixDLL
         {
             if (base.InstalarEmPastaDestino(pastaDestino))
             {
-                return CriarOuAtualizarAtalho(pastaDestino + @"\" + nomeArq + ".exe");
+                return CriarOuAtualizarAtalho(Path.Combine(pastaDestino, nomeArq + ".exe"));
             }
             else
                 return false;

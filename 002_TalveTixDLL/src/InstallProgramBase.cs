@@ -8,8 +8,8 @@ namespace TalveTixDLL
 {
     public class InstallProgramBase
     {
-        internal static readonly string ftp = @"https://downloads.example/Software/";
-        internal static readonly string dirPrincipal = @"C:\TorriNor3D";
+        internal static readonly string ftp = Environment.GetEnvironmentVariable("TALVETIX_FTP") ?? @"https://downloads.example/Software/";
+        internal static readonly string dirPrincipal = Environment.GetEnvironmentVariable("TALVETIX_DIR") ?? @"C:\TorriNor3D";
 
         protected string programName;
 
