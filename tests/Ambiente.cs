@@ -38,7 +38,7 @@ namespace TalveTix.Tests
 
             Environment.SetEnvironmentVariable("TALVETIX_DIR", Dir);
             Environment.SetEnvironmentVariable("TALVETIX_FTP", $"http://127.0.0.1:{porta}/");
-            Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", Path.Combine(Raiz, "Desktop"));
+            Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", Desktop);
 
             servidor = Process.Start(new ProcessStartInfo("python3",
                 $"\"{Path.Combine(BaseDir, "download_server.py")}\" {porta} \"{Pacotes}\" \"{BaseDir}\"")
