@@ -152,8 +152,8 @@ namespace TalveTix
                 lblStatusTorriNor, lblStatusTsConnect, lblStatusTeklaConnect, lblStatusTorriNorScript
             });
 
-            LoadEmailIfExists();
             ValidateEmailAndToggleInstall();
+            LoadEmailIfExists();
         }
 
         private void LoadEmailIfExists()

@@ -22,7 +22,7 @@ namespace TalveTix
             else
             {
                 // Lower-casing makes the names below match in any letter case.
-                string arg = args[0].ToLower();
+                string arg = args[0].ToLowerInvariant();
 
                 // An unrecognised name matches no case, so the program exits without installing
                 // anything or showing a message.

@@ -81,6 +81,7 @@ namespace TalveTixDLL
                 }
                 catch (OperationCanceledException)
                 {
+                    ExcluirArquivoParcial(destino + ".download");
                     return false;
                 }
                 catch (Exception ex)
@@ -89,12 +90,21 @@ namespace TalveTixDLL
                     lblStatus.Text = "Falha no download. Tentando novamente...";
                 }
 
-                ExcluirArquivoParcial(destino);
+                ExcluirArquivoParcial(destino + ".download");
                 if (token.IsCancellationRequested)
                     return false;
 
                 if (tentativa < maxTentativas)
-                    await Task.Delay(2000, token);
+                {
+                    try
+                    {
+                        await Task.Delay(2000, token);
+                    }
+                    catch (OperationCanceledException)
+                    {
+                        return false;
+                    }
+                }
             }
 
             string detalhe = ultimoErro == null ? "" : "\n\nDetalhe: " + ultimoErro.Message;

@@ -8,7 +8,7 @@ namespace TalveTixDLL
     {
         private string nomeArq;
 
-        public InstallProgram(string nomeArq, bool sobreescreve = true, bool confirma = true, bool renAntesDesc = false) : base(nomeArq, true, confirma: confirma, renomeiaAntesDesc: renAntesDesc)
+        public InstallProgram(string nomeArq, bool sobreescreve = true, bool confirma = true, bool renAntesDesc = false) : base(nomeArq, sobreescreve, confirma: confirma, renomeiaAntesDesc: renAntesDesc)
         {
             this.nomeArq = nomeArq;
         }

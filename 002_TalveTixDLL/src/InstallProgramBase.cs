@@ -39,11 +39,13 @@ namespace TalveTixDLL
                 string nomeArquivo = Path.GetFileName(url);
                 string destino = Path.Combine(dirPrincipal, nomeArquivo);
 
-                var form = new DownloadForm(programName, url, destino);
-                form.ShowDialog();
+                using (var form = new DownloadForm(programName, url, destino))
+                {
+                    form.ShowDialog();
 
-                if (!form.DownloadConcluido)
-                    return false;
+                    if (!form.DownloadConcluido)
+                        return false;
+                }
             }
             return true;
         }
