@@ -15,7 +15,7 @@ DATA = ["Reports", "Scripts", "Samples", "Profiles"]
 
 port = sys.argv[1]
 out = os.path.abspath(sys.argv[2] if len(sys.argv) > 2 else os.path.join(HERE, "packages"))
-build = sys.argv[3] if len(sys.argv) > 3 else os.path.join(HERE, "..", "001_TalveTix", "bin", "Debug", "net48")
+build = sys.argv[3] if len(sys.argv) > 3 else os.path.join(HERE, "..", "TalveTix", "bin", "Debug", "net48")
 os.makedirs(out, exist_ok=True)
 
 with zipfile.ZipFile(os.path.join(out, "TalveTix.zip"), "w") as z:
