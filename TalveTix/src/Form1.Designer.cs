@@ -17,7 +17,7 @@ namespace TalveTix
 
 
 
-        private void InitializeComponent2()
+        private void InitializeControls()
         {
             this.Text = "TalveTix";
             this.ClientSize = new Size(400, 380);

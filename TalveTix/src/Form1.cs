@@ -21,7 +21,7 @@ namespace TalveTix
             InitializeComponent();
             // Must run after InitializeComponent, because it overrides the title and the 800x450
             // size that InitializeComponent sets.
-            InitializeComponent2();
+            InitializeControls();
         }
 
         protected override void OnLoad(EventArgs e)

@@ -22,14 +22,14 @@ namespace TalveTixDLL
         public DownloadForm(string nomePrograma, string url, string destino)
         {
             InitializeComponent();
-            InitializeComponent2();
+            InitializeControls();
 
             this.nomePrograma = nomePrograma;
             this.url = url;
             this.destino = destino;
         }
 
-        private void InitializeComponent2()
+        private void InitializeControls()
         {
             // Visual do Form
             this.Text = "Baixando arquivo";
