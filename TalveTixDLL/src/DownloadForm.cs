@@ -199,9 +199,9 @@ namespace TalveTixDLL
         {
             try
             {
-                var request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(url);
+                var request = WebRequest.Create(url);
                 request.Method = "HEAD";
-                using (var response = (System.Net.HttpWebResponse)await request.GetResponseAsync())
+                using (var response = await request.GetResponseAsync())
                 {
                     return response.ContentLength;
                 }

@@ -134,7 +134,6 @@ namespace TalveTixDLL
 
         public static bool InstallOrUpdate(ItemToInstall itemToInstall)
         {
-            string folderName = GetName(itemToInstall);
             switch (itemToInstall)
             {
                 case ItemToInstall.TalveTix:
@@ -162,8 +161,7 @@ namespace TalveTixDLL
 
         private static bool InstallTalveTix()
         {
-            var installData = new InstallDataFolder(GetName(ItemToInstall.TalveTix), true, true, false);
-            return installData.Instalar();
+            return new InstallDataFolder(GetName(ItemToInstall.TalveTix), true, true, false).Instalar();
         }
 
         private static bool InstallTorriNorScript()
@@ -171,8 +169,7 @@ namespace TalveTixDLL
             var install = new InstallProgram(GetName(ItemToInstall.TorriNorScript), true, true, false);
             if (install.Instalar())
             {
-                var install2 = new InstallDataFolder(GetName(ItemToInstall.Scripts), false, false, false);
-                install2.Instalar();
+                new InstallDataFolder(GetName(ItemToInstall.Scripts), false, false, false).Instalar();
                 return true;
             }
             else
@@ -181,14 +178,12 @@ namespace TalveTixDLL
 
         private static bool InstallTeklaConnect()
         {
-            var install = new InstallProgram(GetName(ItemToInstall.TeklaConnect), true, true, false);
-            return install.Instalar();
+            return new InstallProgram(GetName(ItemToInstall.TeklaConnect), true, true, false).Instalar();
         }
 
         private static bool InstallTsConnect()
         {
-            var install = new InstallProgram(GetName(ItemToInstall.TsConnect), true, true, false);
-            return install.Instalar();
+            return new InstallProgram(GetName(ItemToInstall.TsConnect), true, true, false).Instalar();
         }
 
         private static bool InstallTorriNor(ItemToInstall itemToInstall)
@@ -196,12 +191,9 @@ namespace TalveTixDLL
             var install = new InstallProgram(GetName(itemToInstall), true, true, true);
             if (install.Instalar())
             {
-                var install2 = new InstallDataFolder(GetName(ItemToInstall.Reports), false, false, false);
-                install2.Instalar();
-                var install3 = new InstallDataFolder(GetName(ItemToInstall.Samples), true, false, false);
-                install3.Instalar();
-                var install4 = new InstallDataFolder(GetName(ItemToInstall.Profiles), false, false, false);
-                install4.Instalar();
+                new InstallDataFolder(GetName(ItemToInstall.Reports), false, false, false).Instalar();
+                new InstallDataFolder(GetName(ItemToInstall.Samples), true, false, false).Instalar();
+                new InstallDataFolder(GetName(ItemToInstall.Profiles), false, false, false).Instalar();
 
                 UpdateStatusFile.DeleteIfProgram(GetName(itemToInstall));
                 return true;
@@ -217,12 +209,9 @@ namespace TalveTixDLL
             var install = new InstallProgram(folderName, true, true, false);
             if (install.InstalarEmPastaDestino(pastaDestino))
             {
-                var install2 = new InstallDataFolder(GetName(ItemToInstall.Reports), false, false, false);
-                install2.Instalar();
-                var install3 = new InstallDataFolder(GetName(ItemToInstall.Samples), true, false, false);
-                install3.Instalar();
-                var install4 = new InstallDataFolder(GetName(ItemToInstall.Profiles), false, false, false);
-                install4.Instalar();
+                new InstallDataFolder(GetName(ItemToInstall.Reports), false, false, false).Instalar();
+                new InstallDataFolder(GetName(ItemToInstall.Samples), true, false, false).Instalar();
+                new InstallDataFolder(GetName(ItemToInstall.Profiles), false, false, false).Instalar();
 
                 DesabilitarExecutavelPastaLegada(folderName);
                 LimparPastasIndexadasAntigas(folderName, pastaDestino);
