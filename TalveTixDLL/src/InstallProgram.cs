@@ -1,6 +1,4 @@
-using IWshRuntimeLibrary;
 using System.IO;
-using System.Windows.Forms;
 
 namespace TalveTixDLL
 {

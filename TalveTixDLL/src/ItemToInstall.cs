@@ -1,9 +1,3 @@
-using System.IO.Compression;
-using System.Windows.Forms;
-using System.Resources;
-using IWshRuntimeLibrary;
-using System.Net.NetworkInformation;
-
 namespace TalveTixDLL
 {
     /// <summary>
