@@ -15,7 +15,7 @@ namespace TalveTix.Tests
 {
     /// <summary>
     /// One temporary working folder and one stand-in download server for the whole run. TalveTixDLL
-    /// reads TALVETIX_DIR and TALVETIX_FTP once, so they are set here before any test touches it.
+    /// reads TALVETIX_DIR and TALVETIX_SERVIDOR once, so they are set here before any test touches it.
     /// </summary>
     public class Ambiente : IDisposable
     {
@@ -37,7 +37,7 @@ namespace TalveTix.Tests
             livre.Stop();
 
             Environment.SetEnvironmentVariable("TALVETIX_DIR", Dir);
-            Environment.SetEnvironmentVariable("TALVETIX_FTP", $"http://127.0.0.1:{porta}/");
+            Environment.SetEnvironmentVariable("TALVETIX_SERVIDOR", $"http://127.0.0.1:{porta}/");
             Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", Desktop);
 
             servidor = Process.Start(new ProcessStartInfo("python3",

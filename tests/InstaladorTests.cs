@@ -116,7 +116,7 @@ namespace TalveTix.Tests
             foreach (var dados in new[] { "Reports", "Samples", "Profiles" })
                 Assert.True(Directory.Exists(Path.Combine(amb.Dir, dados)), dados);
             Assert.True(TimeStampManager.TimestampEstaAtual(amb.Dir, "TorriNor2025",
-                TimeStampManager.ObterTimestampOnline(Environment.GetEnvironmentVariable("TALVETIX_FTP") + "TorriNor2025.zip")));
+                TimeStampManager.ObterTimestampOnline(Environment.GetEnvironmentVariable("TALVETIX_SERVIDOR") + "TorriNor2025.zip")));
             Assert.Contains("TargetPath=" + Path.Combine(pasta, "TorriNor2025.exe"),
                 File.ReadAllLines(Path.Combine(amb.Desktop, "TorriNor2025.lnk")));
         }

@@ -126,7 +126,7 @@ namespace TalveTixDLL
         public static bool NeedToUpdate(ItemToInstall itemToInstall)
         {
             var name = GetName(itemToInstall);
-            var timestamp = TimeStampManager.ObterTimestampOnline(InstallProgramBase.ftp + name + ".zip");
+            var timestamp = TimeStampManager.ObterTimestampOnline(InstallProgramBase.urlServidor + name + ".zip");
             if (timestamp == null)
                 return false;
             return !TimeStampManager.TimestampEstaAtual(InstallProgramBase.dirPrincipal, name, timestamp);

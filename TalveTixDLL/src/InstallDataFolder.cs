@@ -21,7 +21,7 @@ namespace TalveTixDLL
 
         public virtual bool Instalar()
         {
-            var timestamp = TimeStampManager.ObterTimestampOnline(ftp + folderName + ".zip");
+            var timestamp = TimeStampManager.ObterTimestampOnline(urlServidor + folderName + ".zip");
             var resp = true;
             bool success = true;
             if (timestamp == null)
@@ -41,7 +41,7 @@ namespace TalveTixDLL
 
             if (resp)
             {
-                success = BaixarArquivos(new string[] { ftp + folderName + ".zip" });
+                success = BaixarArquivos(new string[] { urlServidor + folderName + ".zip" });
                 bool oldFolderPrepared = false;
 
                 if (success)
@@ -79,7 +79,7 @@ namespace TalveTixDLL
 
         public virtual bool InstalarEmPastaDestino(string pastaDestino)
         {
-            var timestamp = TimeStampManager.ObterTimestampOnline(ftp + folderName + ".zip");
+            var timestamp = TimeStampManager.ObterTimestampOnline(urlServidor + folderName + ".zip");
             var resp = true;
             bool success = true;
 
@@ -101,7 +101,7 @@ namespace TalveTixDLL
             if (!resp)
                 return false;
 
-            success = BaixarArquivos(new string[] { ftp + folderName + ".zip" });
+            success = BaixarArquivos(new string[] { urlServidor + folderName + ".zip" });
             if (success)
             {
                 success = DescompactarSubpastaZipParaDestino(Path.Combine(dirPrincipal, folderName + ".zip"), folderName, pastaDestino, true);

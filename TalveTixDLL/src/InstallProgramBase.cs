@@ -8,7 +8,7 @@ namespace TalveTixDLL
 {
     public class InstallProgramBase
     {
-        internal static readonly string ftp = Environment.GetEnvironmentVariable("TALVETIX_FTP") ?? @"https://downloads.example/Software/";
+        internal static readonly string urlServidor = Environment.GetEnvironmentVariable("TALVETIX_SERVIDOR") ?? @"https://downloads.example/Software/";
         internal static readonly string dirPrincipal = Environment.GetEnvironmentVariable("TALVETIX_DIR") ?? @"C:\TorriNor3D";
 
         protected string programName;

@@ -8,12 +8,12 @@ namespace TalveTixDLL
     {
         /// <summary>
         /// True only when a sidecar "&lt;nomeArquivo&gt;.timestamp" in pastaDestino parses to
-        /// exactly timestampFTP; a missing server time, missing or unreadable file, or unparsable
+        /// exactly timestampServidor; a missing server time, missing or unreadable file, or unparsable
         /// text all yield false.
         /// </summary>
-        public static bool TimestampEstaAtual(string pastaDestino, string nomeArquivo, DateTime? timestampFTP)
+        public static bool TimestampEstaAtual(string pastaDestino, string nomeArquivo, DateTime? timestampServidor)
         {
-            if (!timestampFTP.HasValue)
+            if (!timestampServidor.HasValue)
                 return false;
 
             string arquivoTimestamp = Path.Combine(pastaDestino, nomeArquivo + ".timestamp");
@@ -28,7 +28,7 @@ namespace TalveTixDLL
                 {
                     // The sidecar stores whole seconds only, so a server time carrying sub-second
                     // ticks never compares equal.
-                    return timestamp == timestampFTP.Value;
+                    return timestamp == timestampServidor.Value;
                 }
             }
             catch { }
