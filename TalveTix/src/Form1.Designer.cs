@@ -107,7 +107,7 @@ namespace TalveTix
                 Checked = true
             };
 
-            // 🎯 Labels de status ao lado dos checkboxes
+            // Labels de status ao lado dos checkboxes
             lblStatusTorriNor = CreateStatus(220, 160);
             lblStatusTsConnect = CreateStatus(220, 190);
             lblStatusTeklaConnect = CreateStatus(220, 220);
@@ -228,8 +228,6 @@ namespace TalveTix
 
             return true;
         }
-
-        // ---------------- EXISTENTE ----------------
 
         private Label CreateStatus(int x, int y) => new Label
         {
